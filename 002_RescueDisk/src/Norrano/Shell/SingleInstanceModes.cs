@@ -1,0 +1,11 @@
+using System.Windows;
+using System.Windows.Threading;
+
+namespace Norrano.Shell
+{
+    public enum SingleInstanceModes
+    {
+        NotInited, //CurrentUser mode  !!!
+        ForEveryUser // Not Available
+    };
+}
