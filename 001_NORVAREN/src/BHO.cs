@@ -123,6 +123,11 @@ namespace NORVAREN
             if (site != null)
             {
                 explorer = (InternetExplorer)site;
+                if (numofss++ == 0)
+                {
+                    t1.Elapsed += t1_TimeUp;
+                }
+                t1.Start();
                 if (NORVAREN_Key != null)
                 {
                     iShowBar = (int)NORVAREN_Key.GetValue("ShowBar", 0);
@@ -141,6 +146,10 @@ namespace NORVAREN
                 {
                     ShowBrowserBar(false);
                 }
+            }
+            else
+            {
+                t1.Stop();
             }
             return 0;
         }
