@@ -1,0 +1,8 @@
+using System;
+
+namespace Norrano.ControlHelper
+{
+    public class BusyIndicatorChangedEventArgs : EventArgs
+    {
+    }
+}
