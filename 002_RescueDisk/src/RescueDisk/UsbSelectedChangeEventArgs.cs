@@ -21,3 +21,8 @@ namespace RescueDisk
 
     }
 }
+
+namespace RescueDisk
+{
+    public delegate void UsbSelcetedChangeEventHandler(object sender, UsbSelectedChangeEventArgs e);
+}

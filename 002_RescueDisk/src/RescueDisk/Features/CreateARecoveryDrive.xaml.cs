@@ -25,6 +25,7 @@ namespace RescueDisk.Features
         public event UsbSelcetedChangeEventHandler OnUserControlSelectedChange;
 
         public string m_selUsbDrive ;
+        private DriveDetector m_driveDetector; // keeps the detector's hidden window alive
         public CreateARecoveryDrive()
         {
             InitializeComponent();
@@ -34,6 +35,7 @@ namespace RescueDisk.Features
             DriveDetector detector = new DriveDetector();
             detector.DeviceArrived += new DriveDetectorEventHandler(OnDriveArrived);
             detector.DeviceRemoved += new DriveDetectorEventHandler(OnDriveRemoved);
+            m_driveDetector = detector;
         }
 
         /// <summary>  
@@ -136,6 +138,7 @@ namespace RescueDisk.Features
                 _listBoxAvailableDrives.Items.Clear();
             }
             GetUsbDriveInfo();
+            GetDvdDriveInfo();
         }
 
         private void GetUsbDriveInfo()
