@@ -20,9 +20,6 @@ namespace RescueDisk
         }
 
     }
-}
 
-namespace RescueDisk
-{
     public delegate void UsbSelcetedChangeEventHandler(object sender, UsbSelectedChangeEventArgs e);
 }

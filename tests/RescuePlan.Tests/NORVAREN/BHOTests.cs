@@ -26,7 +26,7 @@ namespace RescuePlan.Tests.NORVAREN
         /// </summary>
         class RecordingBrowser : InternetExplorer
         {
-            public readonly List<bool> m_calls = new List<bool>();
+            private readonly List<bool> m_calls = new List<bool>();
 
             public void ShowBrowserBar(ref object pvaClsid, ref object pvarShow, ref object pvarSize)
             {
