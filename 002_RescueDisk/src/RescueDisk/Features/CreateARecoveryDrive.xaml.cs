@@ -190,6 +190,8 @@ namespace RescueDisk.Features
             IMAPI2.Interop.IDiscRecorder2 drive = (IMAPI2.Interop.IDiscRecorder2)devinfo;
 
             string sVolumePathNames = string.Empty;
+            if (((Array)drive.VolumePathNames).Length == 0)
+                return;
             var firstVolume = (string)((Array)drive.VolumePathNames).GetValue(0);
             foreach (var volume in (Array)drive.VolumePathNames)
             {
@@ -247,6 +249,8 @@ namespace RescueDisk.Features
                     discRecorder2.InitializeDiscRecorder(deviceId);
 
                     string sVolumePathNames = string.Empty;
+                    if (((Array)discRecorder2.VolumePathNames).Length == 0)
+                        continue;
                     var firstVolume = (string)((Array)discRecorder2.VolumePathNames).GetValue(0);
                     foreach (var volume in (Array)discRecorder2.VolumePathNames)
                     {

@@ -191,7 +191,7 @@ namespace RescueDisk.Features
             bool isStillWorking = false;
             try
             {
-                if (this.m_backgroundWorker.IsBusy)
+                if ((this.m_backgroundWorker != null && this.m_backgroundWorker.IsBusy) || (this.m_backgroundBurnWorker != null && this.m_backgroundBurnWorker.IsBusy))
                 {
                     isStillWorking = true;
                 }
@@ -205,7 +205,7 @@ namespace RescueDisk.Features
         }
 
         /// <summary>
-        /// Cancel formatting from the main window.
+        /// Cancel formatting or burning from the main window.
         /// </summary>
         /// <param name="sender">
         /// The sender.
@@ -490,7 +490,8 @@ namespace RescueDisk.Features
 
             Console.WriteLine(result);
 
-            isSuccess = true;
+            /* diskpart exits with a non-zero code when a command fails. */
+            isSuccess = p.ExitCode == 0;
 
             return isSuccess;
         }
@@ -673,6 +674,8 @@ namespace RescueDisk.Features
                     {
                         IDiscRecorder2 discRecorder = new MsftDiscRecorder2();
                         discRecorder.InitializeDiscRecorder(uniqueRecorderId);
+                        if (((Array)discRecorder.VolumePathNames).Length == 0)
+                            continue;
                         string str = string.Empty;
                         string strOne = (string)discRecorder.VolumePathNames.GetValue(0);
                         foreach (object volumePathName in discRecorder.VolumePathNames)
@@ -711,6 +714,7 @@ namespace RescueDisk.Features
         /// <param name="e"></param>
         private void OnOperationCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            CopyfileManager.OnProgressEventHandler -= this.EventListen_OnProgressStep;
             this.m_backgroundWorker = null;
             _pgbMetroProgress.Visibility = System.Windows.Visibility.Hidden;
 
@@ -844,6 +848,10 @@ namespace RescueDisk.Features
             {
                 this.m_backgroundWorker.ReportProgress(100, this.m_mlCanceling);
                 this.m_backgroundWorker.CancelAsync();
+            }
+            if (this.m_backgroundBurnWorker != null)
+            {
+                this.m_backgroundBurnWorker.CancelAsync();
             }
         }
 
