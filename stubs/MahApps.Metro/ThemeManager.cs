@@ -54,8 +54,8 @@ namespace MahApps.Metro
 
         private static readonly AppTheme[] s_appThemes =
         {
-            new AppTheme("Dark", Color.FromRgb(0x25, 0x25, 0x25), Colors.White),
-            new AppTheme("Light", Colors.White, Color.FromRgb(0x25, 0x25, 0x25))
+            new AppTheme("BaseDark", Color.FromRgb(0x25, 0x25, 0x25), Colors.White),
+            new AppTheme("BaseLight", Colors.White, Color.FromRgb(0x25, 0x25, 0x25))
         };
 
         public static IEnumerable<Accent> Accents

@@ -11,7 +11,7 @@ namespace RescueDisk
         protected override void OnStartup(StartupEventArgs e)
         {
             // the starting skin that MainWindow assumes: accent Blue, theme Dark
-            ThemeManager.ChangeAppStyle(this, ThemeManager.GetAccent("Blue"), ThemeManager.GetAppTheme("Dark"));
+            ThemeManager.ChangeAppStyle(this, ThemeManager.GetAccent("Blue"), ThemeManager.GetAppTheme("BaseDark"));
             base.OnStartup(e);
         }
     }

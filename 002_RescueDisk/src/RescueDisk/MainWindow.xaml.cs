@@ -552,7 +552,7 @@ namespace RescueDisk
                 AppTheme = newAppTheme;
                 var defaultConfigureValue = MahApps.Metro.ThemeManager.DetectAppStyle(App.Current);
                 
-                var appTheme = MahApps.Metro.ThemeManager.GetAppTheme(strAppTheme);
+                var appTheme = MahApps.Metro.ThemeManager.GetAppTheme("Base" + strAppTheme);
                 MahApps.Metro.ThemeManager.ChangeAppStyle(App.Current, defaultConfigureValue.Item2, appTheme);
             }
             catch (Exception exceptionOccurred)
