@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using IMAPI2.Interop;
 
@@ -21,7 +22,11 @@ namespace IMAPI2.MediaItem
         public void AddToFileSystem(IFsiDirectoryItem rootItem)
         {
             IStream stream = null;
-            Win32.SHCreateStreamOnFile(m_path, STGM_SHARE_DENY_WRITE, ref stream);
+            int hr = Win32.SHCreateStreamOnFile(m_path, STGM_SHARE_DENY_WRITE, ref stream);
+            if (hr != 0)
+            {
+                throw new COMException(m_path, hr);
+            }
             if (stream != null)
             {
                 rootItem.AddFile(Path.GetFileName(m_path), stream);
