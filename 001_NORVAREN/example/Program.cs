@@ -13,6 +13,29 @@ namespace NORVAREN.Example
     /// </summary>
     class Program
     {
+        private const uint WS_CHILD = 0x40000000;
+
+        delegate IntPtr WndProc(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+        struct WNDCLASS
+        {
+            public uint style;
+            public WndProc lpfnWndProc;
+            public int cbClsExtra;
+            public int cbWndExtra;
+            public IntPtr hInstance;
+            public IntPtr hIcon;
+            public IntPtr hCursor;
+            public IntPtr hbrBackground;
+            public string lpszMenuName;
+            public string lpszClassName;
+        }
+
+        [DllImport("USER32.DLL")]
+        static extern ushort RegisterClassA(ref WNDCLASS lpWndClass);
+        [DllImport("USER32.DLL")]
+        static extern IntPtr DefWindowProcA(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam);
         [DllImport("USER32.DLL")]
         static extern IntPtr CreateWindowExA(uint dwExStyle, string lpClassName, string lpWindowName, uint dwStyle, int X, int Y, int nWidth, int nHeight, IntPtr hWndParent, IntPtr hMenu, IntPtr hInstance, IntPtr lpParam);
         [DllImport("USER32.DLL")]
@@ -31,6 +54,7 @@ namespace NORVAREN.Example
             }
         }
 
+        [STAThread]
         static int Main(string[] args)
         {
             int iArg = 0;
@@ -52,12 +76,22 @@ namespace NORVAREN.Example
             rescuePlanKey.SetValue("ShowBar", iShowBar, RegistryValueKind.DWord);
             rescuePlanKey.Close();
 
-            // Explorer's window, down to the address toolbar
-            IntPtr hWnd = CreateWindowExA(0, "CabinetWClass", "Explorer", 0, 0, 0, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-            SetForegroundWindow(hWnd);
-            foreach (string strClass in new string[] { "WorkerW", "ReBarWindow32", "Address Band Root", "msctls_progress32", "Breadcrumb Parent", "ToolbarWindow32" })
+            // Explorer's window classes (one that is registered already stays as it is)
+            string[] strClasses = { "CabinetWClass", "WorkerW", "ReBarWindow32", "Address Band Root", "msctls_progress32", "Breadcrumb Parent", "ToolbarWindow32" };
+            WndProc wndProc = (hWndClass, uMsg, wParam, lParam) => DefWindowProcA(hWndClass, uMsg, wParam, lParam);
+            IntPtr hInstance = Marshal.GetHINSTANCE(typeof(Program).Module);
+            foreach (string strClass in strClasses)
             {
-                hWnd = CreateWindowExA(0, strClass, "", 0, 0, 0, 0, 0, hWnd, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                WNDCLASS wndClass = new WNDCLASS { lpfnWndProc = wndProc, hInstance = hInstance, lpszClassName = strClass };
+                RegisterClassA(ref wndClass);
+            }
+
+            // Explorer's window, down to the address toolbar, each a child of the one before
+            IntPtr hWnd = CreateWindowExA(0, strClasses[0], "Explorer", 0, 0, 0, 0, 0, IntPtr.Zero, IntPtr.Zero, hInstance, IntPtr.Zero);
+            SetForegroundWindow(hWnd);
+            for (int iClass = 1; iClass < strClasses.Length; iClass++)
+            {
+                hWnd = CreateWindowExA(0, strClasses[iClass], "", WS_CHILD, 0, 0, 0, 0, hWnd, IntPtr.Zero, hInstance, IntPtr.Zero);
             }
 
             BHO bho = new BHO();
@@ -66,10 +100,12 @@ namespace NORVAREN.Example
             {
                 Console.WriteLine("Address: {0}", args[iArg]);
                 SetWindowTextA(hWnd, "Address: " + args[iArg]);
-                Thread.Sleep(2500);
+                // a wait that answers the timer thread's GetWindowText calls to these windows, as Explorer's thread does
+                Thread.CurrentThread.Join(2500);
             }
             bho.SetSite(null);
             BHO.UnregisterBHO(typeof(BHO));
+            GC.KeepAlive(wndProc);
             return 0;
         }
     }

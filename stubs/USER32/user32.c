@@ -1,18 +1,38 @@
 /*
  * Stand-in for Windows' USER32.DLL, built with gcc as a shared library named
  * USER32.DLL beside the programs that load the NORVAREN BHO (the example and
- * the tests). It keeps a small tree of windows: a class name, a text, a parent,
- * the children in order, and the foreground window. It exports the calls that
- * BHO.cs makes and the calls by which the host makes and changes the windows.
+ * the tests). It keeps the registered window classes and a small tree of
+ * windows: a class name, a text, a parent, the children in order, and the
+ * foreground window. As in Windows, a window needs a registered class, and only
+ * a WS_CHILD window is a child of the window given as its parent (any other is
+ * a top-level window). It exports the calls that BHO.cs makes and the calls by
+ * which the host registers classes and makes and changes the windows.
  */
 #include <pthread.h>
 #include <stdint.h>
 #include <string.h>
 
 #define MAX_WINDOWS 1024
+#define MAX_CLASSES 64
 #define MAX_NAME 256
 #define GW_HWNDNEXT 2
 #define GW_CHILD 5
+#define WS_CHILD 0x40000000
+
+/* Windows' WNDCLASSA; only the class name is kept. */
+typedef struct
+{
+    uint32_t style;
+    void *lpfnWndProc;
+    int cbClsExtra;
+    int cbWndExtra;
+    void *hInstance;
+    void *hIcon;
+    void *hCursor;
+    void *hbrBackground;
+    const char *lpszMenuName;
+    const char *lpszClassName;
+} WNDCLASSA;
 
 typedef struct
 {
@@ -23,6 +43,8 @@ typedef struct
     intptr_t hNext;
 } WINDOW;
 
+static char g_classes[MAX_CLASSES][MAX_NAME];   /* atom n is g_classes[n - 1] */
+static int g_classCount = 0;
 static WINDOW g_windows[MAX_WINDOWS + 1];   /* handle n is g_windows[n]; 0 is no window */
 static intptr_t g_count = 0;
 static intptr_t g_foreground = 0;
@@ -54,7 +76,36 @@ static int CopyName(const char *src, char *dst, int nMaxCount)
     return len;
 }
 
-/* Makes a window of that class, the last child of its parent (or a top-level one). */
+static int FindClass(const char *lpClassName)
+{
+    int i;
+    for (i = 0; i < g_classCount; i++)
+    {
+        if (strcmp(g_classes[i], lpClassName) == 0)
+        {
+            return i + 1;
+        }
+    }
+    return 0;
+}
+
+/* Registers a class name; gives its atom, or 0 where it is registered already. */
+uint16_t RegisterClassA(const WNDCLASSA *lpWndClass)
+{
+    int atom = 0;
+
+    pthread_mutex_lock(&g_lock);
+    if (lpWndClass != NULL && lpWndClass->lpszClassName != NULL && g_classCount < MAX_CLASSES
+        && FindClass(lpWndClass->lpszClassName) == 0)
+    {
+        CopyName(lpWndClass->lpszClassName, g_classes[g_classCount], MAX_NAME);
+        atom = ++g_classCount;
+    }
+    pthread_mutex_unlock(&g_lock);
+    return (uint16_t)atom;
+}
+
+/* Makes a window of a registered class: with WS_CHILD the last child of its parent, else a top-level one. */
 void *CreateWindowExA(uint32_t dwExStyle, const char *lpClassName, const char *lpWindowName, uint32_t dwStyle,
                       int X, int Y, int nWidth, int nHeight, void *hWndParent, void *hMenu, void *hInstance, void *lpParam)
 {
@@ -63,13 +114,14 @@ void *CreateWindowExA(uint32_t dwExStyle, const char *lpClassName, const char *l
 
     pthread_mutex_lock(&g_lock);
     pParent = FindWindowOf(hWndParent);
-    if (g_count < MAX_WINDOWS && lpClassName != NULL && (hWndParent == NULL || pParent != NULL))
+    if (g_count < MAX_WINDOWS && lpClassName != NULL && FindClass(lpClassName) != 0
+        && (hWndParent == NULL || pParent != NULL))
     {
         h = ++g_count;
         memset(&g_windows[h], 0, sizeof(WINDOW));
         CopyName(lpClassName, g_windows[h].szClass, MAX_NAME);
         CopyName(lpWindowName, g_windows[h].szText, MAX_NAME);
-        if (pParent != NULL)
+        if (pParent != NULL && (dwStyle & WS_CHILD) != 0)
         {
             g_windows[h].hParent = (intptr_t)hWndParent;
             if (pParent->hFirstChild == 0)

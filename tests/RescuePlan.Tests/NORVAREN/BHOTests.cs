@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
@@ -13,7 +16,22 @@ namespace RescuePlan.Tests.NORVAREN
     public class BHOTests : IDisposable
     {
         private const string RESCUE_PLAN_KEY = @"Software\ExampleVendor\RescuePlan";
+        private const uint WS_CHILD = 0x40000000;
 
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+        struct WNDCLASS
+        {
+            public uint style;
+            public IntPtr lpfnWndProc;
+            public int cbClsExtra;
+            public int cbWndExtra;
+            public IntPtr hInstance, hIcon, hCursor, hbrBackground;
+            public string lpszMenuName;
+            public string lpszClassName;
+        }
+
+        [DllImport("USER32.DLL")]
+        static extern ushort RegisterClassA(ref WNDCLASS lpWndClass);
         [DllImport("USER32.DLL")]
         static extern IntPtr CreateWindowExA(uint dwExStyle, string lpClassName, string lpWindowName, uint dwStyle, int X, int Y, int nWidth, int nHeight, IntPtr hWndParent, IntPtr hMenu, IntPtr hInstance, IntPtr lpParam);
         [DllImport("USER32.DLL")]
@@ -75,13 +93,19 @@ namespace RescuePlan.Tests.NORVAREN
         /// </summary>
         private static IntPtr MakeExplorerWindow(string strAddress)
         {
+            string[] strClasses = { "WorkerW", "ReBarWindow32", "Address Band Root", "msctls_progress32", "Breadcrumb Parent", "ToolbarWindow32" };
+            foreach (string strClass in new[] { "CabinetWClass", "ShellTabWindowClass" }.Concat(strClasses))
+            {
+                WNDCLASS wndClass = new WNDCLASS { lpszClassName = strClass };
+                RegisterClassA(ref wndClass);
+            }
             IntPtr hWnd = CreateWindowExA(0, "CabinetWClass", "", 0, 0, 0, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             SetForegroundWindow(hWnd);
             // a sibling before each window of the path, as Explorer has
-            foreach (string strClass in new string[] { "WorkerW", "ReBarWindow32", "Address Band Root", "msctls_progress32", "Breadcrumb Parent", "ToolbarWindow32" })
+            foreach (string strClass in strClasses)
             {
-                CreateWindowExA(0, "ShellTabWindowClass", "", 0, 0, 0, 0, 0, hWnd, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-                hWnd = CreateWindowExA(0, strClass, "", 0, 0, 0, 0, 0, hWnd, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                CreateWindowExA(0, "ShellTabWindowClass", "", WS_CHILD, 0, 0, 0, 0, hWnd, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                hWnd = CreateWindowExA(0, strClass, "", WS_CHILD, 0, 0, 0, 0, hWnd, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             }
             SetWindowTextA(hWnd, strAddress);
             return hWnd;
@@ -176,6 +200,24 @@ namespace RescuePlan.Tests.NORVAREN
             SetWindowTextA(hToolBar, "Address: Computer > Local Disk (C:)");
 
             Assert.Equal(new[] { false, false, true, false }, WaitForCalls(4));
+        }
+
+        [Fact]
+        public void ExampleShowsTheBarWhileItsAddressIsOnATargetDrive()
+        {
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assembly.Load("NORVAREN.Example").EntryPoint.Invoke(null, new object[] { new[] { "E:", "Computer > Removable Disk (E:)" } });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("{1d09c093-f71e-43c3-b948-19316cbd695e} shown", output.ToString());
         }
 
         [Theory]
