@@ -78,7 +78,7 @@ namespace NORVAREN.Example
 
             // Explorer's window classes (one that is registered already stays as it is)
             string[] strClasses = { "CabinetWClass", "WorkerW", "ReBarWindow32", "Address Band Root", "msctls_progress32", "Breadcrumb Parent", "ToolbarWindow32" };
-            WndProc wndProc = (hWndClass, uMsg, wParam, lParam) => DefWindowProcA(hWndClass, uMsg, wParam, lParam);
+            WndProc wndProc = (hWindow, uMsg, wParam, lParam) => DefWindowProcA(hWindow, uMsg, wParam, lParam);
             IntPtr hInstance = Marshal.GetHINSTANCE(typeof(Program).Module);
             foreach (string strClass in strClasses)
             {
