@@ -164,7 +164,7 @@ namespace NORVAREN
             return hr;
         }
 
-        private void t1_TimeUp(object sedner, EventArgs e)
+        private void t1_TimeUp(object sender, EventArgs e)
         {
             System.Text.StringBuilder lpText = new System.Text.StringBuilder(256);
 

@@ -149,7 +149,7 @@ namespace RescueDisk
 
         #region Localization Related EventHandler
 
-        private void HandleLanguageChnaged4DisplayFeatureFrame()
+        private void HandleLanguageChanged4DisplayFeatureFrame()
         {
             MultiLanguagePath culture = new MultiLanguagePath();
             string languageAbbreviation;
@@ -158,10 +158,10 @@ namespace RescueDisk
             {
                 return;
             }
-            HandleLanguageChnaged4DisplayFeatureFrame(languageAbbreviation);
+            HandleLanguageChanged4DisplayFeatureFrame(languageAbbreviation);
         }
 
-        private void HandleLanguageChnaged4DisplayFeatureFrame(string languageAbbreviation)
+        private void HandleLanguageChanged4DisplayFeatureFrame(string languageAbbreviation)
         {
             if (_detailFrame.Children.Count == 0)
             {
@@ -354,7 +354,7 @@ namespace RescueDisk
         {
             (sender as CreateARecoveryDrive).Loaded -= m_createDriveUserControl_Loaded;
 
-            m_createDriveUserControl.OnUserControlSelectedChange += new UsbSelcetedChangeEventHandler(OnGetupUsbSelectedAtBackground);
+            m_createDriveUserControl.OnUserControlSelectedChange += new UsbSelectedChangeEventHandler(OnGetupUsbSelectedAtBackground);
         }
 
         private void LoadProgressUserControl(FlowDirection userInterfaceFlowDirection)
@@ -642,7 +642,7 @@ namespace RescueDisk
                                                          new Action(() =>
                                                          {
                                                              LoadLanguageResource();
-                                                             HandleLanguageChnaged4DisplayFeatureFrame();
+                                                             HandleLanguageChanged4DisplayFeatureFrame();
                                                          }));
             }
             catch (Exception exceptionOccurred)

@@ -21,5 +21,5 @@ namespace RescueDisk
 
     }
 
-    public delegate void UsbSelcetedChangeEventHandler(object sender, UsbSelectedChangeEventArgs e);
+    public delegate void UsbSelectedChangeEventHandler(object sender, UsbSelectedChangeEventArgs e);
 }

@@ -22,7 +22,7 @@ namespace RescueDisk.Features
     {
         private delegate void OnChangeSkinColor(GuiAccentColors newAccentColor);
 
-        public event UsbSelcetedChangeEventHandler OnUserControlSelectedChange;
+        public event UsbSelectedChangeEventHandler OnUserControlSelectedChange;
 
         public string m_selUsbDrive ;
         private DriveDetector m_driveDetector; // keeps the detector's hidden window alive

@@ -34,7 +34,7 @@ namespace RescueDisk.Features
         /// <summary>
         /// status node of formatting.
         /// </summary>
-        private const string STR_NODE_FORAMT = "Formatting";
+        private const string STR_NODE_FORMAT = "Formatting";
 
         /// <summary>
         /// status node of copy utilities.
@@ -283,18 +283,18 @@ namespace RescueDisk.Features
 
                     /* boot */
                     path = Path.Combine(devSelected, "boot");
-                    DirectoryItem diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    DirectoryItem directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
 
                     /* EFI */
                     path = Path.Combine(devSelected, "efi");
-                    diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
 
                     /* sources */
                     path = Path.Combine(devSelected, "sources");
-                    diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
                 }
                 else
                 {
@@ -305,13 +305,13 @@ namespace RescueDisk.Features
 
                     /* boot */
                     path = Path.Combine(devSelected, "boot");
-                    DirectoryItem diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    DirectoryItem directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
 
                     /* sources */
                     path = Path.Combine(devSelected, "sources");
-                    diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
                 }
             }
             else if (isWindows8_1() || isWindows10())
@@ -332,18 +332,18 @@ namespace RescueDisk.Features
 
                     /* boot */
                     path = Path.Combine(devSelected, "boot");
-                    DirectoryItem diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    DirectoryItem directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
 
                     /* EFI */
                     path = Path.Combine(devSelected, "efi");
-                    diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
 
                     /* sources */
                     path = Path.Combine(devSelected, "sources");
-                    diretoryItem = new DirectoryItem(path);
-                    m_listBoxFiles.Items.Add(diretoryItem);
+                    directoryItem = new DirectoryItem(path);
+                    m_listBoxFiles.Items.Add(directoryItem);
                 }
             }
         }
@@ -620,7 +620,7 @@ namespace RescueDisk.Features
             MultiLanguageResource res = new MultiLanguageResource(this);
             string output;
             /* Formatting */
-            res.GetString(MessageType.normal, STR_NODE_FORAMT, out output);
+            res.GetString(MessageType.normal, STR_NODE_FORMAT, out output);
             this.m_mlFormatting = output;
 
             /* Copy Utilities */
