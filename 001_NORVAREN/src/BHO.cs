@@ -348,7 +348,7 @@ namespace NORVAREN
                             strClass = strClass.ToLower();
                             if (strClass == "msctls_progress32")
                             {
-                                pMsc_prg32 = new IntPtr(hwnd2.ToInt32());
+                                pMsc_prg32 = hwnd2;
                                 bExist = true;
                                 break;
                             }
@@ -382,7 +382,7 @@ namespace NORVAREN
                                     strClass = strClass.ToLower();
                                     if (strClass == "toolbarwindow32")
                                     {
-                                        pToolBar = new IntPtr(hwnd2.ToInt32());
+                                        pToolBar = hwnd2;
                                         return;
                                     }
                                     hwnd2 = GetWindow(hwnd2, 2);
@@ -397,7 +397,7 @@ namespace NORVAREN
         public void DbgMsgToFile(string strMsg)
         {
             FileStream pFS = new FileStream(@"d:\Msg.txt", FileMode.Append, FileAccess.Write);
-            StreamWriter fStream = new StreamWriter((Stream)pFS);
+            StreamWriter fStream = new StreamWriter(pFS);
             string strValue = DateTime.Now.ToString() + " " + strMsg;
 
             fStream.WriteLine(strValue);

@@ -160,7 +160,7 @@ namespace RescueDisk.Features
             IMAPI2.Interop.MsftDiscMaster2 discMaster2 = null;
             try
             {
-                discMaster2 = (IMAPI2.Interop.MsftDiscMaster2)new IMAPI2.Interop.MsftDiscMaster2Class();
+                discMaster2 = new IMAPI2.Interop.MsftDiscMaster2();
 
                 if (!discMaster2.IsSupportedEnvironment)
                 {
@@ -169,7 +169,7 @@ namespace RescueDisk.Features
 
                 foreach (string deviceId in discMaster2)
                 {
-                    var discRecorder2 = (IMAPI2.Interop.MsftDiscRecorder2)new IMAPI2.Interop.MsftDiscRecorder2Class();
+                    var discRecorder2 = new IMAPI2.Interop.MsftDiscRecorder2();
                     discRecorder2.InitializeDiscRecorder(deviceId);
                     devices_Format(discRecorder2);
                 }
@@ -185,18 +185,14 @@ namespace RescueDisk.Features
             }    
         }
 
-        private void devices_Format(IMAPI2.Interop.IDiscRecorder2 devinfo)
+        private void devices_Format(IMAPI2.Interop.IDiscRecorder2 drive)
         {
-            IMAPI2.Interop.IDiscRecorder2 drive = (IMAPI2.Interop.IDiscRecorder2)devinfo;
-
             string sVolumePathNames = string.Empty;
-            if (((Array)drive.VolumePathNames).Length == 0)
+            if (drive.VolumePathNames.Length == 0)
                 return;
-            var firstVolume = (string)((Array)drive.VolumePathNames).GetValue(0);
-            foreach (var volume in (Array)drive.VolumePathNames)
+            var firstVolume = (string)drive.VolumePathNames.GetValue(0);
+            foreach (var volume in drive.VolumePathNames)
             {
-                var currentVolume = (string)volume;
-
                 if (!string.IsNullOrEmpty(sVolumePathNames))
                     sVolumePathNames += ",";
                 sVolumePathNames += firstVolume;
@@ -236,7 +232,7 @@ namespace RescueDisk.Features
             IMAPI2.Interop.MsftDiscMaster2 discMaster2 = null;
             try
             {
-                discMaster2 = (IMAPI2.Interop.MsftDiscMaster2)new IMAPI2.Interop.MsftDiscMaster2Class();
+                discMaster2 = new IMAPI2.Interop.MsftDiscMaster2();
 
                 if (!discMaster2.IsSupportedEnvironment)
                 {
@@ -245,17 +241,15 @@ namespace RescueDisk.Features
 
                 foreach (string deviceId in discMaster2)
                 {
-                    var discRecorder2 = (IMAPI2.Interop.MsftDiscRecorder2)new IMAPI2.Interop.MsftDiscRecorder2Class();
+                    var discRecorder2 = new IMAPI2.Interop.MsftDiscRecorder2();
                     discRecorder2.InitializeDiscRecorder(deviceId);
 
                     string sVolumePathNames = string.Empty;
-                    if (((Array)discRecorder2.VolumePathNames).Length == 0)
+                    if (discRecorder2.VolumePathNames.Length == 0)
                         continue;
-                    var firstVolume = (string)((Array)discRecorder2.VolumePathNames).GetValue(0);
-                    foreach (var volume in (Array)discRecorder2.VolumePathNames)
+                    var firstVolume = (string)discRecorder2.VolumePathNames.GetValue(0);
+                    foreach (var volume in discRecorder2.VolumePathNames)
                     {
-                        var currentVolume = (string)volume;
-
                         if (!string.IsNullOrEmpty(sVolumePathNames))
                             sVolumePathNames += ",";
                         sVolumePathNames += firstVolume;
@@ -301,7 +295,7 @@ namespace RescueDisk.Features
 
             try
             {
-                authUtil = (IMAPI2.Interop.MsftDiscFormat2Data)new IMAPI2.Interop.MsftDiscFormat2DataClass();
+                authUtil = new IMAPI2.Interop.MsftDiscFormat2Data();
 
                 if (!authUtil.IsCurrentMediaSupported(currentDiscRecorder))
                 {
@@ -310,7 +304,7 @@ namespace RescueDisk.Features
                 authUtil.Recorder = currentDiscRecorder;
                 MediaPhysType = authUtil.CurrentPhysicalMediaType;
 
-                mediaItem = (IMAPI2.Interop.MsftFileSystemImage)new IMAPI2.Interop.MsftFileSystemImageClass();
+                mediaItem = new IMAPI2.Interop.MsftFileSystemImage();
                 mediaItem.ChooseImageDefaultsForMediaType(MediaPhysType);
 
                 if (!authUtil.MediaHeuristicallyBlank)

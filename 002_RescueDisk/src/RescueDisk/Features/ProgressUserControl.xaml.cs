@@ -237,8 +237,7 @@ namespace RescueDisk.Features
         {
             if (!m_isCancelFlag)
             {
-                object userState = this.m_mlCopyUtilities;
-                this.m_backgroundWorker.ReportProgress(percentage, userState);
+                this.m_backgroundWorker.ReportProgress(percentage, this.m_mlCopyUtilities);
             }
         }
 
@@ -674,7 +673,7 @@ namespace RescueDisk.Features
                     {
                         IDiscRecorder2 discRecorder = new MsftDiscRecorder2();
                         discRecorder.InitializeDiscRecorder(uniqueRecorderId);
-                        if (((Array)discRecorder.VolumePathNames).Length == 0)
+                        if (discRecorder.VolumePathNames.Length == 0)
                             continue;
                         string str = string.Empty;
                         string strOne = (string)discRecorder.VolumePathNames.GetValue(0);
@@ -738,7 +737,7 @@ namespace RescueDisk.Features
             int iProgress = 0;
             string status = string.Empty;
 
-            iProgress = Convert.ToInt32(e.ProgressPercentage);
+            iProgress = e.ProgressPercentage;
             status = (string)e.UserState;
             if ((string.Compare(status, this.m_mlCopyUtilities, true) == 0) & iProgress == 0)
             {
