@@ -571,9 +571,9 @@ namespace RescueDisk
                 {
                     return;
                 }
-                Dispatcher.Invoke(new OnChangeToolChainSkin(this.ChangeSkin), accentColor);
-                Dispatcher.Invoke(new OnChangeToolChainSkin(this.ChangeWindowIcon), accentColor);
-                Dispatcher.Invoke(new OnChangeToolChainSkin(this.ChangeHeaderLogoImage), accentColor);
+                Dispatcher.Invoke(new OnChangeSkinColor(this.ChangeSkin), accentColor);
+                Dispatcher.Invoke(new OnChangeSkinColor(this.ChangeWindowIcon), accentColor);
+                Dispatcher.Invoke(new OnChangeSkinColor(this.ChangeHeaderLogoImage), accentColor);
                 m_createDriveUserControl.ChangeColor(accentColor);
             }
             catch (Exception exceptionOccurred)
@@ -600,7 +600,7 @@ namespace RescueDisk
             }
         }
 
-        private delegate void OnChangeToolChainSkin(Norrano.SkinColor.GuiAccentColors newAccentColor);
+        private delegate void OnChangeSkinColor(Norrano.SkinColor.GuiAccentColors newAccentColor);
 
         private delegate void OnChangeAppTheme(Norrano.SkinColor.AppThemeTypes newAppTheme);
         #endregion

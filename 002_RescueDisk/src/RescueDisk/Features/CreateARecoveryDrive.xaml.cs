@@ -59,10 +59,10 @@ namespace RescueDisk.Features
         {
             if (e.AddedItems.Count > 0)
             {
-                object obj = e.AddedItems[0];
-                Console.WriteLine(obj.ToString());
-                this.m_selUsbDrive = obj.ToString();
-                if (isCDRomDevice(this.m_selUsbDrive.Substring(0, 3)) && !DetectMediaInfo(obj.ToString()))
+                object selectedItem = e.AddedItems[0];
+                Console.WriteLine(selectedItem.ToString());
+                this.m_selUsbDrive = selectedItem.ToString();
+                if (isCDRomDevice(this.m_selUsbDrive.Substring(0, 3)) && !DetectMediaInfo(selectedItem.ToString()))
                 {
                     SetupUsbSelectedAtBackground(sender, new UsbSelectedChangeEventArgs(String.Empty));
                     return;
@@ -288,26 +288,26 @@ namespace RescueDisk.Features
             if (!bRet)
                 return bRet;
 
-            IMAPI2.Interop.MsftFileSystemImage mediaItem = null;
-            IMAPI2.Interop.MsftDiscFormat2Data authUtil = null;
+            IMAPI2.Interop.MsftFileSystemImage fileSystemImage = null;
+            IMAPI2.Interop.MsftDiscFormat2Data discFormatData = null;
             
             IMAPI2.Interop.IMAPI_MEDIA_PHYSICAL_TYPE MediaPhysType;
 
             try
             {
-                authUtil = new IMAPI2.Interop.MsftDiscFormat2Data();
+                discFormatData = new IMAPI2.Interop.MsftDiscFormat2Data();
 
-                if (!authUtil.IsCurrentMediaSupported(currentDiscRecorder))
+                if (!discFormatData.IsCurrentMediaSupported(currentDiscRecorder))
                 {
                     return false;
                 }
-                authUtil.Recorder = currentDiscRecorder;
-                MediaPhysType = authUtil.CurrentPhysicalMediaType;
+                discFormatData.Recorder = currentDiscRecorder;
+                MediaPhysType = discFormatData.CurrentPhysicalMediaType;
 
-                mediaItem = new IMAPI2.Interop.MsftFileSystemImage();
-                mediaItem.ChooseImageDefaultsForMediaType(MediaPhysType);
+                fileSystemImage = new IMAPI2.Interop.MsftFileSystemImage();
+                fileSystemImage.ChooseImageDefaultsForMediaType(MediaPhysType);
 
-                if (!authUtil.MediaHeuristicallyBlank)
+                if (!discFormatData.MediaHeuristicallyBlank)
                 {
                     return false;
                 }
@@ -318,10 +318,10 @@ namespace RescueDisk.Features
             }
             finally
             {
-                if (authUtil != null)
-                    Marshal.ReleaseComObject(authUtil);
-                if (mediaItem != null)
-                    Marshal.ReleaseComObject(mediaItem);
+                if (discFormatData != null)
+                    Marshal.ReleaseComObject(discFormatData);
+                if (fileSystemImage != null)
+                    Marshal.ReleaseComObject(fileSystemImage);
             }
 
 

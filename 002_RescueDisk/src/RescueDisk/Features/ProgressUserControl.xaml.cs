@@ -156,12 +156,12 @@ namespace RescueDisk.Features
             if (isCDRomDevice(usbSelected))
             {
                 m_listBoxFiles = new System.Windows.Controls.ListBox();
-                string devCtrl = Path.Combine(Path.GetTempPath(), "IsoBurn");
+                string isoBurnPath = Path.Combine(Path.GetTempPath(), "IsoBurn");
                 try
                 {
-                    if (Directory.Exists(devCtrl))
+                    if (Directory.Exists(isoBurnPath))
                     {
-                        Directory.Delete(devCtrl, true);
+                        Directory.Delete(isoBurnPath, true);
                     }
                 }
                 catch (IOException e)
@@ -169,7 +169,7 @@ namespace RescueDisk.Features
                     Console.WriteLine(e.Message);
                 }
 
-                CopyFileProcess(false, devCtrl);
+                CopyFileProcess(false, isoBurnPath);
                 this.StartBurnWork();
             }
             else
@@ -657,7 +657,7 @@ namespace RescueDisk.Features
 
         private bool setBurnDeviceId(string devPath)
         {
-            bool flag = false;
+            bool isFound = false;
             MsftDiscMaster2 discMaster = null;
 
             try
@@ -667,7 +667,7 @@ namespace RescueDisk.Features
                     discMaster = new MsftDiscMaster2();
                     // if there is not at least one supported disc recorder on the computer...
                     if (!discMaster.IsSupportedEnvironment)
-                        return flag;
+                        return isFound;
 
                     foreach (string uniqueRecorderId in discMaster)
                     {
@@ -675,19 +675,19 @@ namespace RescueDisk.Features
                         discRecorder.InitializeDiscRecorder(uniqueRecorderId);
                         if (discRecorder.VolumePathNames.Length == 0)
                             continue;
-                        string str = string.Empty;
-                        string strOne = (string)discRecorder.VolumePathNames.GetValue(0);
+                        string sVolumePathNames = string.Empty;
+                        string firstVolume = (string)discRecorder.VolumePathNames.GetValue(0);
                         foreach (object volumePathName in discRecorder.VolumePathNames)
                         {
-                            if (!string.IsNullOrEmpty(str))
-                                str += ",";
-                            str += strOne;
+                            if (!string.IsNullOrEmpty(sVolumePathNames))
+                                sVolumePathNames += ",";
+                            sVolumePathNames += firstVolume;
                         }
 
                         // compare to the path of the USB disk...
-                        if (devPath == str)
+                        if (devPath == sVolumePathNames)
                         {
-                            flag = true;
+                            isFound = true;
                             _burnData.uniqueRecorderId = discRecorder.ActiveDiscRecorder;
                             break;
                         }
@@ -695,7 +695,7 @@ namespace RescueDisk.Features
                 }
                 catch (COMException)
                 {
-                    return flag;
+                    return isFound;
                 }
             }
             finally
@@ -703,7 +703,7 @@ namespace RescueDisk.Features
                 if (discMaster != null)
                     Marshal.ReleaseComObject(discMaster);
             }
-            return flag;
+            return isFound;
         }
 
         /// <summary>
@@ -919,8 +919,8 @@ namespace RescueDisk.Features
                 return;
             }
 
-            string devCtl = Path.Combine(Path.GetTempPath(), "IsoBurn");
-            this.MakeIsoFile(devCtl);
+            string isoBurnPath = Path.Combine(Path.GetTempPath(), "IsoBurn");
+            this.MakeIsoFile(isoBurnPath);
 
 
             #region 書き込みます。
